@@ -87,14 +87,16 @@ namespace BPS.UserAgent.Example
 
             var client = new ChannelFactory<IService>(endpoint.Binding, endpoint.Address).CreateChannel();
             var owner = new QueryCallbackParameters { OwnerId = Guid.NewGuid() };
-            var first = client.RegisterCallback(new RegisterCallbackParameters { OwnerId = owner.OwnerId, OwnerName = "Example" }).Callback.CallbackId;
-            var second = client.RegisterCallback(new RegisterCallbackParameters { OwnerId = owner.OwnerId, OwnerName = "Example" }).Callback.CallbackId;
+            var register = new RegisterCallbackParameters { OwnerId = owner.OwnerId, OwnerName = "Example" };
+            var first = client.RegisterCallback(register).Callback.CallbackId;
+            var second = client.RegisterCallback(register).Callback.CallbackId;
             Console.WriteLine("Registered: {0}, {1}", first, second);
             Console.WriteLine("Callbacks: {0}", client.QueryCallback(owner).Callbacks.Length);
-            client.UnregisterCallback(new UnregisterCallbackParameters { CallbackId = first });
+            var unregister = new UnregisterCallbackParameters { CallbackId = first };
+            client.UnregisterCallback(unregister);
             try
             {
-                client.UnregisterCallback(new UnregisterCallbackParameters { CallbackId = first });
+                client.UnregisterCallback(unregister);
             }
             catch (FaultException<ServiceFault> fault)
             {
