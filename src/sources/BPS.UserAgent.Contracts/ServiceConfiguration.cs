@@ -1,4 +1,5 @@
 using System;
+using System.Net.Security;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Globalization;
@@ -20,7 +21,7 @@ namespace BPS.UserAgent
                 Security =
                 {
                     Mode = NetNamedPipeSecurityMode.Transport,
-                    Transport = { ProtectionLevel = System.Net.Security.ProtectionLevel.EncryptAndSign }
+                    Transport = { ProtectionLevel = ProtectionLevel.EncryptAndSign }
                 }
             };
         }
